@@ -19,6 +19,9 @@ samba-tool ou add OU=Servers,DC=example,DC=test -s "$conf" >/dev/null
 samba-tool computer add PC01 -s "$conf" >/dev/null
 samba-tool computer add PC02 -s "$conf" >/dev/null
 samba-tool computer add SRV01 --computerou=OU=Servers -s "$conf" >/dev/null
+# PC01 has logged on at file time 133000000000000000, 06/18/2022 04:26:40 UTC; the others never.
+printf 'dn: CN=PC01,CN=Computers,DC=example,DC=test\nchangetype: modify\nreplace: lastLogon\nlastLogon: 133000000000000000\n' \
+    | ldbmodify -H "$dir/private/sam.ldb" >/dev/null
 samba -i -M single -s "$conf" --option='ldap server require strong auth = no' </dev/null >"$dir/samba.log" 2>&1 &
 echo $! >"$dir/samba.pid"
 for i in $(seq 100); do answers && exit 0; sleep 0.5; done

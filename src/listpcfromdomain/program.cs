@@ -46,8 +46,10 @@ namespace listpcfromdomain
                 }
             
              }
-            catch    
+            catch (Exception e)
             {
+                Console.Error.WriteLine(e.Message);
+                Environment.Exit(-1);
             }
         }
 
@@ -84,13 +86,13 @@ namespace listpcfromdomain
                         {
                             name = name.Remove(0, "CN=".Length);
                         }
-                        // LastLogon holds the time the line is produced, not a value read from the
-                        // directory.
+                        // lastLogon is a UTC file time; a computer without one gets an empty column.
+                        var lastLogon = item.Properties["lastLogon"];
                         pcDesc = new PcDescription()
                         {
                             DistinguishedName = DistinguishedName.ToString(),
                             Name = name,
-                            LastLogon = DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                            LastLogon = lastLogon.Count > 0 ? DateTime.FromFileTimeUtc(Convert.ToInt64(lastLogon[0])).ToString(System.Globalization.CultureInfo.InvariantCulture) : ""
                         };
                     }
                     catch
