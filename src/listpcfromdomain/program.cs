@@ -79,7 +79,7 @@ namespace listpcfromdomain
                         var de = item.GetDirectoryEntry();
 
 
-                        var DistinguishedName = de.Properties["distinguishedName"].Value;
+                        var distinguishedName = de.Properties["distinguishedName"].Value;
                         var name = de.Name;
                         // de.Name is the relative name, so "CN=PC01" becomes "PC01".
                         if (name.StartsWith("CN="))
@@ -90,7 +90,7 @@ namespace listpcfromdomain
                         var lastLogon = item.Properties["lastLogon"];
                         pcDesc = new PcDescription()
                         {
-                            DistinguishedName = DistinguishedName.ToString(),
+                            DistinguishedName = distinguishedName.ToString(),
                             Name = name,
                             LastLogon = lastLogon.Count > 0 ? DateTime.FromFileTimeUtc(Convert.ToInt64(lastLogon[0])).ToString(System.Globalization.CultureInfo.InvariantCulture) : ""
                         };
